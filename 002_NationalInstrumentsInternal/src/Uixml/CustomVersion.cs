@@ -1,0 +1,9 @@
+namespace NationalInstruments.Internal.Uixml
+{
+    /// <summary>
+    /// The version of an <see cref="IVersioned"/> object.
+    /// </summary>
+    public class CustomVersion
+    {
+    }
+}
