@@ -752,7 +752,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd
 				{
 					try
 					{
-						RunCommand(new Command(args, Console.In, new ConsoleInteractiveInput(), Console.Out, Console.Error), CreateServerConfiguration);
+						RunCommand(new Command(args, Console.In, new ConsoleInteractiveInput(), Console.Out, Console.Error, false), CreateServerConfiguration);
 					}
 					catch (TargetInvocationException ex)
 					{

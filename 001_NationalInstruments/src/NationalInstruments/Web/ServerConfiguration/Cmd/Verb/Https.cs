@@ -37,6 +37,19 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
         }
 
         /// <summary>
+        /// Handles the specified verbs for HTTPS, nested ones through Map.
+        /// </summary>
+        private void Run()
+        {
+            _cmd.HandleVerbs(
+                (o, m) => HandleDisable(o.DisableVerb),
+                (o, m) => HandleEnable(o.EnableVerb),
+                (o, m) => m.Map(o.CertificateVerb).HandleVerbs(
+                    (c, cm) => cm.Map(c.ExportVerb).HandleVerbs(
+                        e => HandleCertificateExportRoot(e.RootVerb))));
+        }
+
+        /// <summary>
         /// Switches to plain HTTP with TLS off. A port of "auto" (case-insensitive) asks the view
         /// model to choose one; any other value must parse as an integer or the command fails
         /// before anything is committed.

@@ -480,7 +480,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
 					}
 				}
 				// The finish option skips only the confirmation, not the printed summary.
-				if (!_cmd.Options.Finish)
+				if (!((CommonSetupOptions)_cmd.Options).Finish)
 				{
 					_cmd.Command.Output.Write(Props.SetupFinishPrompt + " [Y,N]? ");
 					if (_cmd.Command.InteractiveInput.ReadChoice("YN") != 'Y')

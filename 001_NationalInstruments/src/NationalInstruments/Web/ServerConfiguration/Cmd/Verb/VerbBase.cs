@@ -53,7 +53,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
             }
         }
 
-        protected static bool ExecuteAsyncCommand(AsyncCommand.IAsyncCommand asyncCommand, object parameter)
+        protected static bool ExecuteAsyncCommand(AsyncCommand.IAsyncCommand asyncCommand, object parameter = null)
         {
             if (!((System.Windows.Input.ICommand)asyncCommand).CanExecute(parameter))
             {
