@@ -45,8 +45,11 @@ namespace NationalInstruments.Web.ServerConfiguration.Models.DataStore
         }
 
         /// <summary>Finds the key; a user, when given, must own it.</summary>
-        public ApiKeyRecord Find(string key, string user) =>
-            _keys.FirstOrDefault(k => k.Hash == Hash(key ?? string.Empty) && (user == null || k.User == user));
+        public ApiKeyRecord Find(string key, string user)
+        {
+            string hash = Hash(key ?? string.Empty);
+            return _keys.FirstOrDefault(k => k.Hash == hash && (user == null || k.User == user));
+        }
 
         public int Count(string user) => _keys.Count(k => k.User == user);
 
