@@ -106,9 +106,9 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
                 string addonPath = Path.Combine(addonsDir, options.PrivilegeFile);
                 if (!removeAddon)
                 {
-                    // An add-on is checked only when the add-on folder exists. If there is no
-                    // folder, the add-on file is not validated.
-                    if (addonDefinitions != null && !addonDefinitions.Contains(addonPath))
+                    // The add-on must be in the application's add-on folder; no folder means it
+                    // is not found either.
+                    if (addonDefinitions == null || !addonDefinitions.Contains(addonPath))
                     {
                         throw new ConfigurationErrorException(String.Format(
                             Cmd.Properties.Resources.PrivilegeAddonDefinitionNotFound_Path, addonPath
