@@ -47,7 +47,7 @@ namespace NationalInstruments.Internal.Tests
         public void ChoiceOptionsMatchAfterConversion()
         {
             var first = new ChoiceOption { Value = "5", Caption = "first" };
-            var options = new ChoiceOptionList { new ChoiceOption { Value = null }, first, new ChoiceOption { Value = 5, Caption = "second" } };
+            var options = new ChoiceOptionList { new ChoiceOption { Value = null }, new ChoiceOption { Value = "none" }, new ChoiceOption { Value = 5000000000L }, first, new ChoiceOption { Value = 5, Caption = "second" } };
 
             Assert.Same(first, options.FindOptionForValue(5));
             Assert.Same(first, options.FindOptionForValue("5"));

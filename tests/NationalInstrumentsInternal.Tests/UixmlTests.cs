@@ -37,6 +37,11 @@ namespace NationalInstruments.Internal.Tests
             _bag[AttributeTag.SlotNumber] = 3;
             Assert.Equal(3, model.DisplayValue);
             Assert.True(viewModel.HasContent);
+
+            var bus = Definition("bus", AttributeTag.ConnectsToBusType);
+            bus.UndefinedIf = "-1";
+            _bag[AttributeTag.ConnectsToBusType] = 2U;
+            Assert.Equal(2U, ((SingleValuePropertyModel)new PropertyViewModel(_bag, bus, _manager).Model).DisplayValue);
         }
 
         [Fact]

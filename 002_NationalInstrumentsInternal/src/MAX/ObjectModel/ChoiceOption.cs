@@ -104,9 +104,10 @@ namespace NationalInstruments.Internal.MAX.ObjectModel
                         return option;
                     }
                 }
-                catch (InvalidCastException)
+                catch (Exception ex) when (ex is InvalidCastException || ex is FormatException || ex is OverflowException)
                 {
-                    // Thrown by Convert.ChangeType when it can't convert the value.
+                    // Thrown by Convert.ChangeType when it can't convert the value, can't parse
+                    // it, or the value is out of the type's range.
                     // Since we don't know that the values will be the same type or
                     // that they can be converted, we just swallow the exception and
                     // return null.

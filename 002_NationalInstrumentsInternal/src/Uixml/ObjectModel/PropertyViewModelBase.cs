@@ -310,10 +310,10 @@ namespace NationalInstruments.Internal.Uixml.ObjectModel
                     // null provider means the current culture is used for parsing.
                     return ((IComparable)Convert.ChangeType(this.PropertyDefinition.UndefinedIf, value.GetType(), null)).CompareTo(value) == 0;
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
                 {
-                    // A sentinel that can't be parsed into the value's type leaves the value
-                    // defined.
+                    // A sentinel that can't be parsed into, converted to or held by the value's
+                    // type leaves the value defined.
                     return false;
                 }
             }
