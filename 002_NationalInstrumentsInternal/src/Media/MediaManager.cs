@@ -182,13 +182,25 @@ namespace NationalInstruments.Internal.Media
         /// <returns>The created bitmap source.</returns>
         public static BitmapSource GetBitmapSourceFromBitmap(Bitmap bitmap)
         {
-            // An empty rect and empty size options convert the whole bitmap at its own size.
-            return Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap.GetHbitmap(),
-                    System.IntPtr.Zero,
-                    System.Windows.Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // An empty rect and empty size options convert the whole bitmap at its own size. The
+            // source copies the pixels, so the GDI handle is deleted afterwards.
+            System.IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        System.IntPtr.Zero,
+                        System.Windows.Int32Rect.Empty,
+                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
 
         #endregion
     }

@@ -387,9 +387,9 @@ namespace NationalInstruments.Internal.MAX.Controls
             if (args.OldValue != null)
             {
                 var value = args.OldValue as INotifyCollectionChanged;
-                // Only an old source that is also one of these enumerable types is unsubscribed.
-                // Its rows are cleared in every case.
-                if (value is IEnumerable<IBindableProperty> || value is IEnumerable<IPropertyModel>)
+                // Any old source that raises collection changes is unsubscribed, as it was
+                // subscribed. Its rows are cleared in every case.
+                if (value != null)
                 {
                     value.CollectionChanged -= PropertySource_CollectionChanged;
                 }

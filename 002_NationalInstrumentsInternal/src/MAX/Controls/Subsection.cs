@@ -392,6 +392,9 @@ namespace NationalInstruments.Internal.MAX.Controls
         {
             base.OnApplyTemplate();
             ExpanderButton = GetTemplateChild("ExpanderButton") as ToggleButton;
+            // The states set before the template existed had nothing to apply to.
+            ChangeVisualState(false);
+            GoToState(false, IsExpanded ? @"Expanded" : @"Collapsed");
         }
 
         private ToggleButton _expanderButton;

@@ -108,7 +108,11 @@ namespace NationalInstruments.Internal.MAX.Controls
             // position. Example: "123" with "2" selected, pressing 9, gives "193".
             String ret = textBox.Text;
             ret = ret.Remove(textBox.SelectionStart, textBox.SelectionLength);
-            if (key == Key.OemComma)
+            // With Shift, a top-row or punctuation key types a symbol, so it counts as a letter.
+            // The keypad keys keep their characters.
+            if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0 && (key < Key.NumPad0 || key > Key.Divide))
+                ret = ret.Insert(textBox.SelectionStart, "a");
+            else if (key == Key.OemComma)
                 ret = ret.Insert(textBox.SelectionStart, ",");
             else if (key == Key.Decimal || key == Key.OemPeriod)
                 ret = ret.Insert(textBox.SelectionStart, ".");

@@ -48,8 +48,9 @@ namespace NationalInstruments.Internal.MAX.Interop
         protected override void DisposeManagedResources()
         {
             // One release covers the shared wrapper behind all three interface fields, since they
-            // are casts of the same object.
+            // are casts of the same object. The raw pointer holds its own reference.
             Marshal.ReleaseComObject(_wpfItem);
+            Marshal.Release(_unknownItem);
         }
 
         /// <summary>
