@@ -44,7 +44,7 @@ namespace NationalInstruments.Internal.Uixml
                 if (!cache.TryGetValue(change.Item1, out info))
                 {
                     info = change.Item1.StartsWith("p:") ? new PropertyChangeInfo()
-                        : change.Item1.StartsWith("m:") ? (ChangeInfo)new MessageChangeInfo()
+                        : change.Item1.StartsWith("m:") ? new MessageChangeInfo()
                         : new CommandChangeInfo();
                     cache[change.Item1] = info;
                 }

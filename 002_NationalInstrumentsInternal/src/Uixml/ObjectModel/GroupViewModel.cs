@@ -34,7 +34,7 @@ namespace NationalInstruments.Internal.Uixml.ObjectModel
                 foreach (var definition in definitions)
                 {
                     subgroup.AddPropertyViewModel(definition.TableID != null
-                        ? (PropertyViewModelBase)new PropertyArrayViewModel(bag, definition, manager, customModelFactory)
+                        ? new PropertyArrayViewModel(bag, definition, manager, customModelFactory)
                         : new PropertyViewModel(bag, definition, manager, customModelFactory));
                 }
                 Subgroups.Add(subgroup);

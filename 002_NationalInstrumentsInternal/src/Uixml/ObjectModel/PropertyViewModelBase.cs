@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using NationalInstruments.Internal.MAX.ObjectModel;
@@ -154,7 +153,7 @@ namespace NationalInstruments.Internal.Uixml.ObjectModel
                             InvalidOptionString = UixmlStringLibrary.InvalidSelection
                         },
                     ConstOptionsRangeInfoCase =
-                        info => new ChoicePropertyModel(_bag, valueTag, (IList)info.Options)
+                        info => new ChoicePropertyModel(_bag, valueTag, info.Options)
                         {
                             ExpectedChoiceType = _propertyDefinition.ExpectedType,
                             InvalidOptionString = UixmlStringLibrary.InvalidSelection

@@ -4,7 +4,6 @@ using NationalInstruments.Web.ServerConfiguration.ViewModels;
 using NationalInstruments.Web.ServerConfiguration.ViewModels.Tls;
 using GalaSoft.MvvmLight.Messaging;
 using System;
-using System.Collections.ObjectModel;
 using System.Security;
 using System.Linq;
 using System.IO;
@@ -166,7 +165,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd
                     // only once at least one name has been entered.
                     if (!useDefaults)
                     {
-                        ((Collection<GrowableCollectionItem>)viewModel.SelfSignedNames).Clear();
+                        viewModel.SelfSignedNames.Clear();
                         cmd.Output.WriteLine(Resources.GenerateSelfSignedEnterNamesPrompt);
                         while (true)
                         {
@@ -196,7 +195,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd
             {
                 // Explicit names provided individually. We only need to clear the existing names if some were
                 // provided: otherwise we leave whatever names are currently configured.
-                ((Collection<GrowableCollectionItem>)viewModel.SelfSignedNames).Clear();
+                viewModel.SelfSignedNames.Clear();
                 foreach (var name in names)
                 {
                     viewModel.SelfSignedNames.Add(name);

@@ -55,7 +55,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
 
         protected static bool ExecuteAsyncCommand(AsyncCommand.IAsyncCommand asyncCommand, object parameter = null)
         {
-            if (!((System.Windows.Input.ICommand)asyncCommand).CanExecute(parameter))
+            if (!asyncCommand.CanExecute(parameter))
             {
                 return false;
             }
