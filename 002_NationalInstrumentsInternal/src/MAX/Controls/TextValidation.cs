@@ -53,8 +53,7 @@ namespace NationalInstruments.Internal.MAX.Controls
                 test = test + "0";
             // double.TryParse uses the current culture, so which of ',' and '.' is accepted, and
             // as what, depends on it.
-            double result;
-            return double.TryParse(test, out result);
+            return double.TryParse(test, out _);
         }
 
         /// <summary>
@@ -68,8 +67,7 @@ namespace NationalInstruments.Internal.MAX.Controls
                 test = test + "0";
             // The parse fails on overflow, so entry stops at the int range; typing a digit after
             // 2147483647 is rejected.
-            int result;
-            return int.TryParse(test, out result);
+            return int.TryParse(test, out _);
         }
 
         /// <summary>
@@ -80,8 +78,7 @@ namespace NationalInstruments.Internal.MAX.Controls
             // No "0" is padded here, so a lone "-" or "." fails. Values above 4294967295 fail as
             // well.
             String test = GetRequestedString(textBox, key);
-            uint result;
-            return uint.TryParse(test, out result);
+            return uint.TryParse(test, out _);
         }
 
         /// <summary>
@@ -122,13 +119,13 @@ namespace NationalInstruments.Internal.MAX.Controls
             {
                 // D0 through D9 are consecutive Key values, so the offset is the digit; the same
                 // holds for NumPad0 through NumPad9.
-                int temp = key - Key.D0;
-                ret = ret.Insert(textBox.SelectionStart, temp.ToString());
+                int digit = key - Key.D0;
+                ret = ret.Insert(textBox.SelectionStart, digit.ToString());
             }
             else if (key >= Key.NumPad0 && key <= Key.NumPad9)
             {
-                int temp = key - Key.NumPad0;
-                ret = ret.Insert(textBox.SelectionStart, temp.ToString());
+                int digit = key - Key.NumPad0;
+                ret = ret.Insert(textBox.SelectionStart, digit.ToString());
             }
             else
             {

@@ -855,8 +855,8 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd
 		{
 			// Only the verb chain is recorded, such as "https enable", never option values such as
 			// passwords or paths.
-			var params_ = string.Join(" ", parsedCmd.Verbs);
-			Telemetry.Record("NIWS_CLI_VERBS", params_, "]PabJVX]OaI]");
+			var verbs = string.Join(" ", parsedCmd.Verbs);
+			Telemetry.Record("NIWS_CLI_VERBS", verbs, "]PabJVX]OaI]");
 		}
 	}
 }

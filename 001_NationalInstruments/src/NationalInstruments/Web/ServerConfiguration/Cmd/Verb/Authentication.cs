@@ -26,8 +26,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
 		/// <param name="config">Server configuration to use.</param>
 		public static void RunAuthnCommand(ParsedCommand<AuthenticationOptions> cmd, IServerConfiguration config)
 		{
-			var authnCommand = new Authentication(cmd, config);
-			authnCommand.Run();
+			new Authentication(cmd, config).Run();
 		}
 
 		private Authentication(ParsedCommand<AuthenticationOptions> cmd, IServerConfiguration config) : base(cmd.Command, cmd.Options, config) { _cmd = cmd; }

@@ -36,8 +36,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
 		/// <param name="config">Server configuration to use.</param>
 		public static void RunBatchCommand(BatchOptions options, Command cmd, IServerConfiguration config)
 		{
-			var batch = new Batch(options, cmd, config);
-			batch.Run();
+			new Batch(options, cmd, config).Run();
 		}
 
 		#endregion

@@ -26,8 +26,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
         /// </summary>
         public static void RunHttpsCommand(ParsedCommand<HttpsOptions> cmd, IServerConfiguration config)
         {
-            Https obj = new Https(cmd, config);
-            obj.Run();
+            new Https(cmd, config).Run();
         }
 
         private Https(ParsedCommand<HttpsOptions> cmd, IServerConfiguration config) : 
@@ -160,11 +159,11 @@ namespace NationalInstruments.Web.ServerConfiguration.Cmd.Verb
         /// Prints the HTTPS port, followed by one line for each optional feature that the options
         /// turned on.
         /// </summary>
-        private void OutputSuccessfulEnableResults(HttpsPortOptions options, string HttpsScheme)
+        private void OutputSuccessfulEnableResults(HttpsPortOptions options, string httpsScheme)
         {
             _cmd.Command.Output.WriteLine(
                 Cmd.Properties.Resources.PortEnabled_Scheme_Port,
-                HttpsScheme, VM.TlsSettings.HttpsPort
+                httpsScheme, VM.TlsSettings.HttpsPort
             );
             if (options.StrictTransportSecurity)
             {
