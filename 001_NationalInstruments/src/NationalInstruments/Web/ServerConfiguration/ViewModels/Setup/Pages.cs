@@ -193,7 +193,7 @@ namespace NationalInstruments.Web.ServerConfiguration.ViewModels.Setup
             get => _port.ToString();
             set
             {
-                if (!int.TryParse(value, out int port) || port < 1 || port > 65535)
+                if (!int.TryParse(value, out int port) || port < 1 || port > IPEndPoint.MaxPort)
                 {
                     throw new FormatException("'" + value + "' is not a port from 1 to 65535.");
                 }

@@ -117,7 +117,7 @@ namespace NationalInstruments.Web.ServerConfiguration.ViewModels.Tls
         {
             get
             {
-                foreach (int port in new[] { HttpPort, HttpsPort }.Where(p => p < 1 || p > 65535))
+                foreach (int port in new[] { HttpPort, HttpsPort }.Where(p => p < 1 || p > IPEndPoint.MaxPort))
                 {
                     return "Port " + port + " is not a valid port.";
                 }
@@ -313,7 +313,7 @@ namespace NationalInstruments.Web.ServerConfiguration.ViewModels.Tls
 
         internal static bool IsPortInUse(int port)
         {
-            if (port < 1 || port > 65535)
+            if (port < 1 || port > IPEndPoint.MaxPort)
             {
                 return false;
             }
